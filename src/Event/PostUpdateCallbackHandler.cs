@@ -27,5 +27,10 @@ namespace NPersistence.NHibernate.Event {
 	public void OnPostUpdate(PostUpdateEvent postUpdateEvent) {
 	    invokeCallback(postUpdateEvent.Entity);
 	}
+
+	public System.Threading.Tasks.Task OnPostUpdateAsync(PostUpdateEvent postUpdateEvent, System.Threading.CancellationToken cancellationToken) {
+	    OnPostUpdate(postUpdateEvent);
+	    return System.Threading.Tasks.Task.CompletedTask;
+	}
     }
 }

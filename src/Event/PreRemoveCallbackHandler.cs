@@ -28,5 +28,9 @@ namespace NPersistence.NHibernate.Event {
 	    // Returning false lets the delete proceed; true would veto it.
 	    return false;
 	}
+
+	public System.Threading.Tasks.Task<bool> OnPreDeleteAsync(PreDeleteEvent preDeleteEvent, System.Threading.CancellationToken cancellationToken) {
+	    return System.Threading.Tasks.Task.FromResult(OnPreDelete(preDeleteEvent));
+	}
     }
 }

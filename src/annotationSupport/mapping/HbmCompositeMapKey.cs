@@ -1,3 +1,5 @@
+using NHibernate.Cfg.MappingSchema;
+
 namespace NPersistence.NHibernate.annotationSupport.mapping
 {
 	[global::System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:nhibernate-mapping-2.2")]

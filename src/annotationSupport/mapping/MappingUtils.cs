@@ -10,6 +10,8 @@ using NHibernate.Cfg.XmlHbmBinding;
 using NHibernate.Type;
 using NHibernate.UserTypes;
 using NPersistence.NHibernate.packaging;
+using NHibernate.Cfg.MappingSchema;
+using NPersistence.Exceptions;
 
 namespace NPersistence.NHibernate.annotationSupport.mapping {
     /// <summary>
