@@ -117,6 +117,11 @@ namespace NPersistence.NHibernate.Tests
 			Assert.Equal(new Type[] { typeof(Car), typeof(Truck) }, MappingUtils.FindSubClassesOf(typeof(Vehicle)).OrderBy(t => t.Name));
 		}
 
+		[Fact]
+		public void charDiscriminatorsTellEntitiesApart() {
+			DiscriminatorColumn disc = new DiscriminatorColumn() { DiscriminatorType = DiscriminatorType.Char };
+			Assert.NotEqual(MappingUtils.getDiscriminatorValue(typeof(Car), disc), MappingUtils.getDiscriminatorValue(typeof(Truck), disc));
+		}
 
 		[Fact]
 		public void relationshipsTakeJoinColumnsAndTables() {
@@ -140,6 +145,12 @@ namespace NPersistence.NHibernate.Tests
 			Assert.Equal("person_id", collTbl.joinColumns.Single().Name);
 		}
 
+		[Fact]
+		public void attributeOverridesMatchColumnsWithoutRegardToCase() {
+			string propertyRef = null;
+			MappingUtils.getJoinColumns(new JoinColumn[] { new JoinColumn() { Name = "c", ReferencedColumnName = "Place" } }, typeof(Club), ref propertyRef);
+			Assert.Equal("Address", propertyRef);
+		}
 
 		[Fact]
 		public void mapKeyClassComesFromAnnotationsOrGenerics() {
@@ -157,5 +168,12 @@ namespace NPersistence.NHibernate.Tests
 			Assert.Throws<PersistenceException>(() => MappingUtils.findMapKeyClass(property(typeof(Person), "Untyped"), typeof(string), out keyName));
 		}
 
+		[Fact]
+		public void isCollectionChecksTheTypeItself() {
+			Assert.True(MappingUtils.isCollection(typeof(ICollection<string>)));
+			Assert.True(MappingUtils.isCollection(typeof(List<string>)));
+			Assert.False(MappingUtils.isCollection(typeof(object)));
+			Assert.False(MappingUtils.isCollection(typeof(string)));
+		}
 	}
 }

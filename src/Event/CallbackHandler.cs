@@ -134,7 +134,7 @@ namespace NPersistence.NHibernate.Event
 			if (parameterInfos == null || parameterInfos.Length != 1) {
 				// External callback methods must take exactly one parameter, which receives the
 				// entity being processed.
-				throw new PersistenceException("The callback method " + method.Name + " should not take any parameters.");
+				throw new PersistenceException("The callback method " + method.Name + " should take exactly one parameter, the entity.");
 			}
 			// The parameter type may be the entity type or any base type or interface of it, so
 			// one listener method can serve a whole hierarchy.

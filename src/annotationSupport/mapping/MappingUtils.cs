@@ -115,11 +115,11 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	}
 
 	/// <summary>
-	/// Matches on interface names, so any generic or non-generic list, collection, dictionary or
-	/// Iesi set counts; the type's own name is not checked, only its interfaces.
+	/// Matches on the names of the type and its interfaces, so any generic or non-generic list,
+	/// collection, dictionary or Iesi set counts; object is no collection.
 	/// </summary>
 	public static bool isCollection(Type type) {
-	    Type[] interfaceArr = type.GetInterfaces();
+	    IEnumerable<Type> interfaceArr = type.GetInterfaces().Append(type).Where(t => !t.Equals(typeof(object)));
 	 
 	    foreach (Type interfaceType in interfaceArr) {
 		String interfaceStr = interfaceType.FullName;
@@ -321,9 +321,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 		if (isEmbeddable(propertyInfo.PropertyType)) {
 		    object[] anyAttrArr = propertyInfo.getAttributeArr<AttributeOverride>();
 		    foreach (AttributeOverride attrOverride in anyAttrArr) {
-			// columnName was lower-cased above, so an override name with capitals never matches
-			// here.
-			if (columnName.Equals(attrOverride.Name)) {
+			if (columnName.Equals(attrOverride.Name.ToLower())) {
 			    return propertyInfo;
 			}
 		    }
@@ -492,8 +490,8 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 
 	/// <summary>
 	/// An explicit DiscriminatorValue wins. Class type uses the string hash of the class name. Char
-	/// uses a Random seeded with 0, so every entity gets the same byte value. Anything else falls
-	/// back to the class name.
+	/// uses a Random seeded from the entity's GUID, so the byte value depends on the entity. Anything
+	/// else falls back to the class name.
 	/// </summary>
 	internal static string getDiscriminatorValue(Type entity, DiscriminatorColumn discriminatorCol) {
 	    Object[] arr = entity.GetCustomAttributes(typeof(DiscriminatorValue), false);
@@ -506,7 +504,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 		}
 		if (discriminatorCol.DiscriminatorType == DiscriminatorType.Char) {
 		    Byte[] buffer = new Byte[1];
-		    new Random(0).NextBytes(buffer);
+		    new Random(entity.GUID.GetHashCode()).NextBytes(buffer);
 		    return buffer[0] + "";
 		}
 	    }
