@@ -714,15 +714,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	    if (prop == null) {
 		throw new System.ArgumentException("Could not map property: " + propertyName + ". Are you missing a relationship annotation?");
 	    }
-	    PropertyHelper propInfo = new PropertyHelper(prop);
-	    Column col = propInfo.getSingleAttribute<Column>();
-	    if (col != null) {
-		if (string.IsNullOrEmpty(col.Name)) {
-		    col.Name = propInfo.Name;
-		}
-		return col;
-	    }
-	    return new Column() { Name = propInfo.Name };
+	    return new PropertyHelper(prop).findColumn(true);
 	}
 
 	#endregion
