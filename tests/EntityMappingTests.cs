@@ -113,7 +113,7 @@ namespace NPersistence.NHibernate.Tests
 
 			Assert.Equal("V", MappingUtils.getDiscriminatorValue(typeof(Van), disc));
 			Assert.Equal("Person", MappingUtils.getDiscriminatorValue(typeof(Person), disc));
-			Assert.Equal("Car".GetHashCode().ToString(), MappingUtils.getDiscriminatorValue(typeof(Car), new DiscriminatorColumn() { DiscriminatorType = DiscriminatorType.Class }));
+			Assert.Equal("1300681442", MappingUtils.getDiscriminatorValue(typeof(Car), new DiscriminatorColumn() { DiscriminatorType = DiscriminatorType.Class }));
 			Assert.Equal(new Type[] { typeof(Car), typeof(Truck) }, MappingUtils.FindSubClassesOf(typeof(Vehicle)).OrderBy(t => t.Name));
 		}
 

@@ -489,9 +489,9 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	}
 
 	/// <summary>
-	/// An explicit DiscriminatorValue wins. Class type uses the string hash of the class name. Char
-	/// uses a Random seeded from the entity's GUID, so the byte value depends on the entity. Anything
-	/// else falls back to the class name.
+	/// An explicit DiscriminatorValue wins. Class type uses the hash of the entity's GUID, the same in
+	/// every run. Char uses a Random seeded from that hash, so the byte value depends on the entity.
+	/// Anything else falls back to the class name.
 	/// </summary>
 	internal static string getDiscriminatorValue(Type entity, DiscriminatorColumn discriminatorCol) {
 	    Object[] arr = entity.GetCustomAttributes(typeof(DiscriminatorValue), false);
@@ -500,7 +500,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	    }
 	    if (discriminatorCol != null) {
 		if (discriminatorCol.DiscriminatorType == DiscriminatorType.Class) {
-		    return entity.Name.GetHashCode().ToString();
+		    return entity.GUID.GetHashCode().ToString();
 		}
 		if (discriminatorCol.DiscriminatorType == DiscriminatorType.Char) {
 		    Byte[] buffer = new Byte[1];
