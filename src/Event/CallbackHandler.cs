@@ -74,10 +74,10 @@ namespace NPersistence.NHibernate.Event
 			// callbacks run before base-class callbacks; the walk stops at the first type with no
 			// registered parent.
 			do {
-				List callbackHandlers;
-				if (callbackRegistry.TryGetValue(entityClass, out callbackHandlers)) {
-					foreach (CallbackMethod callbackHandler in callbackHandlers) {
-						callbackHandler.invokeCallback(entity);
+				List callbackMethods;
+				if (callbackRegistry.TryGetValue(entityClass, out callbackMethods)) {
+					foreach (CallbackMethod callbackMethod in callbackMethods) {
+						callbackMethod.invokeCallback(entity);
 					}
 				}
 			} while (classHierarchyRegistry.TryGetValue(entityClass, out entityClass));
@@ -105,22 +105,22 @@ namespace NPersistence.NHibernate.Event
 			if (method.IsStatic) {
 				throw new PersistenceException("The callback method " + method.Name + " should not be static.");
 			}
-			List handlers;
+			List callbackMethods;
 			// Only one internal callback per entity type and event is allowed; external callbacks
 			// already in the list do not count against it.
-			if (callbackRegistry.TryGetValue(entityType, out handlers)) {
-				foreach (CallbackMethod handler in handlers) {
-					if (handler.isInternal()) {
+			if (callbackRegistry.TryGetValue(entityType, out callbackMethods)) {
+				foreach (CallbackMethod callbackMethod in callbackMethods) {
+					if (callbackMethod.isInternal()) {
 						throw new PersistenceException("The Entity " + entityType.Name + " cannot have more than than " +
-							"one callback method for the same event. Remove one of <" + method.Name + "> or <" + handler.Name + ">");
+							"one callback method for the same event. Remove one of <" + method.Name + "> or <" + callbackMethod.Name + ">");
 					}
 				}
 			} else {
-				handlers = new List();
-				callbackRegistry[entityType] = handlers;
+				callbackMethods = new List();
+				callbackRegistry[entityType] = callbackMethods;
 			}
 			// Internal callbacks carry no target object and are invoked on the entity itself.
-			handlers.Add(new CallbackMethod(null, method));
+			callbackMethods.Add(new CallbackMethod(null, method));
 			registrationPerformed = true;
 		}
         /// <summary>
@@ -145,25 +145,25 @@ namespace NPersistence.NHibernate.Event
 			if (method.IsStatic) {
 				throw new PersistenceException("The callback method " + method.Name + " should not be static.");
 			}
-			List handlers;
+			List callbackMethods;
 			// Any number of external callbacks may be registered for the same entity type and
 			// event.
-			if (!callbackRegistry.TryGetValue(entityType, out handlers)) {
-				handlers = new List();
-				callbackRegistry[entityType] = handlers;
+			if (!callbackRegistry.TryGetValue(entityType, out callbackMethods)) {
+				callbackMethods = new List();
+				callbackRegistry[entityType] = callbackMethods;
 			}
-			handlers.Add(new CallbackMethod(callbackObject, method));
+			callbackMethods.Add(new CallbackMethod(callbackObject, method));
 			registrationPerformed = true;
 		}
 		private static void initCallbackHandlerRegistry() {
 			internalCallbackHandlerRegistry = new System.Collections.Generic.Dictionary<Type, CallbackHandler>();
-			internalCallbackHandlerRegistry[typeof(PrePersist)] = (CallbackHandler)PrePersistCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PostPersist)] = (CallbackHandler)PostPersistCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PostLoad)] = (CallbackHandler)PostLoadCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PreUpdate)] = (CallbackHandler)PreUpdateCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PostUpdate)] = (CallbackHandler)PostUpdateCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PreRemove)] = (CallbackHandler)PreRemoveCallbackHandler.getInstance();
-			internalCallbackHandlerRegistry[typeof(PostRemove)] = (CallbackHandler)PostRemoveCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PrePersist)] = PrePersistCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PostPersist)] = PostPersistCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PostLoad)] = PostLoadCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PreUpdate)] = PreUpdateCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PostUpdate)] = PostUpdateCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PreRemove)] = PreRemoveCallbackHandler.getInstance();
+			internalCallbackHandlerRegistry[typeof(PostRemove)] = PostRemoveCallbackHandler.getInstance();
 		}
 	}
 }
