@@ -97,8 +97,8 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	}
 
 	public static bool isEmbeddable(Type type) {
-	    Object[] entityArr = type.GetCustomAttributes(typeof(Embeddable), false);
-	    if (entityArr != null && entityArr.Length > 0) {
+	    Object[] embeddableArr = type.GetCustomAttributes(typeof(Embeddable), false);
+	    if (embeddableArr != null && embeddableArr.Length > 0) {
 		return true;
 	    }
 	    return false;
@@ -273,9 +273,9 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 
 	internal static JoinColumn[] getJoinColumn(PropertyHelper propertyInfo) {
 	    if (propertyInfo.isOnMappedSuperclass()) { // relationship override
-		AssociationOverrideHelper joinCol = getAssociationOverride(propertyInfo.ReflectedType, propertyInfo.Name);
-		if (joinCol != null) {
-		    return joinCol.joinColumns;
+		AssociationOverrideHelper assocOverride = getAssociationOverride(propertyInfo.ReflectedType, propertyInfo.Name);
+		if (assocOverride != null) {
+		    return assocOverride.joinColumns;
 		}
 	    }
 	    return propertyInfo.getAttributeArr<JoinColumn>();
@@ -289,9 +289,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	    // An unnamed collection table takes "EntityTable_Property" and is written back onto the
 	    // attribute, so later calls see the name.
 	    if (string.IsNullOrEmpty(collTbl.Name)) {
-		Type entity = propertyInfo.ReflectedType;
-		string propertyName = propertyInfo.Name;
-		collTbl.Name = getEntityTableName(entity) + "_" + propertyName;
+		collTbl.Name = getEntityTableName(propertyInfo.ReflectedType) + "_" + propertyInfo.Name;
 	    }
 	    List<JoinColumn> joinColList = new List<JoinColumn>();
 	    JoinColumn[] joinColArr = propertyInfo.getAttributeArr<JoinColumn>();
@@ -319,14 +317,13 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 		}
 
 		if (isEmbeddable(propertyInfo.PropertyType)) {
-		    object[] anyAttrArr = propertyInfo.getAttributeArr<AttributeOverride>();
-		    foreach (AttributeOverride attrOverride in anyAttrArr) {
+		    AttributeOverride[] attrOverrideArr = propertyInfo.getAttributeArr<AttributeOverride>();
+		    foreach (AttributeOverride attrOverride in attrOverrideArr) {
 			if (columnName.Equals(attrOverride.Name.ToLower())) {
 			    return propertyInfo;
 			}
 		    }
-		    PropertyHelper findProp = findPropertyByColumn(propertyInfo.PropertyType, columnName);
-		    if (findProp != null) {
+		    if (findPropertyByColumn(propertyInfo.PropertyType, columnName) != null) {
 			return propertyInfo;
 		    }
 		}
@@ -467,9 +464,7 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 	/// Finds direct subclasses only, and only in the base type's own assembly.
 	/// </summary>
 	internal static IEnumerable<Type> FindSubClassesOf(Type baseType) {
-	    Assembly assembly = baseType.Assembly;
-	    var exportedTypes = assembly.GetTypes();
-	    return exportedTypes.Where(t => baseType.Equals(t.BaseType));
+	    return baseType.Assembly.GetTypes().Where(t => baseType.Equals(t.BaseType));
 	}
 
 	internal static bool isDictionary(Type type) {
