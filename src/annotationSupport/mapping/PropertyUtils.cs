@@ -49,15 +49,15 @@ namespace NPersistence.NHibernate.src.annotationSupport.mapping
 				}
 			}
 		}
-		internal static String getEnumType(EnumType enumType, Type enumTyp) {
+		internal static String getEnumType(EnumType enumType, Type enumClass) {
 			if (enumType == EnumType.STRING) {
 				Type enumStringType = typeof(global::NHibernate.Type.EnumStringType);
 				// Produces an assembly-qualified generic name of EnumStringType closed over the
 				// enum type, so the enum is stored by name; ORDINAL falls back to the enum type
 				// itself.
-				return enumStringType.FullName + "`1[[" + MappingUtils.getStringClassDef(enumTyp) + "]]," + enumStringType.Assembly.GetName().Name;
+				return enumStringType.FullName + "`1[[" + MappingUtils.getStringClassDef(enumClass) + "]]," + enumStringType.Assembly.GetName().Name;
 			}
-			return MappingUtils.getStringClassDef(enumTyp);
+			return MappingUtils.getStringClassDef(enumClass);
 		}
 		internal static DbType getTemporalSqlType(TemporalType temporal) {
 			if (temporal == TemporalType.DATE)
