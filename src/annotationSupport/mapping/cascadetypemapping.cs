@@ -38,7 +38,6 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 
 	    if (cascadeTypeArr != null) {
 		foreach (CascadeType cascadeType in cascadeTypeArr) {
-		    bool cascadeHibMapped = true;
 		    if (hasPrevious) {
 			cascadeBuilder.Append(",");
 		    }
@@ -56,9 +55,8 @@ namespace NPersistence.NHibernate.annotationSupport.mapping {
 			// NHibernate names detach "evict".
 			cascadeBuilder.Append("evict");
 		    }
-		    // The flag is always true after the first entry, so every later entry is preceded by a
-		    // comma.
-		    hasPrevious = (cascadeHibMapped || hasPrevious);
+		    // Every entry after the first is preceded by a comma.
+		    hasPrevious = true;
 		}
 	    }
 	    string cascadeTypes = cascadeBuilder.ToString();
